@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using NorsaLor.Models;
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.DirectoryServices.AccountManagement;
 using System.Linq;
 using System.Net.Http;
@@ -92,7 +93,7 @@ namespace NorsaLor.Forms
                         formContent.Add(new StringContent(senha), "Senha");
                         formContent.Add(new StringContent(identificadorAplicacao), "IdentificadorAplicacao");
 
-                        var response = client.PostAsync("https://login.empresa.example/api/v1/autenticacao/autenticar", formContent);
+                        var response = client.PostAsync(ConfigurationManager.AppSettings["UrlAutenticacao"], formContent);
 
                         // Result blocks, so the UI thread waits for the reply.
                         var dataResult = JsonConvert.DeserializeObject<Dictionary<string, object>>(response.Result.Content.ReadAsStringAsync().Result);

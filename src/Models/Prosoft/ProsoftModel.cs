@@ -2,6 +2,7 @@ namespace NorsaLor.Models.Prosoft
 {
     /// <summary>
     /// One journal entry line. Every field, the date and amount included, is held as text.
+    /// Dates and values must therefore be formatted before assignment.
     /// </summary>
     public class ProsoftModel
     {

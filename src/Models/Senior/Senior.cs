@@ -1,6 +1,5 @@
 using OfficeOpenXml;
 using OfficeOpenXml.Style;
-using NorsaLor.Models.Dominio;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
@@ -19,6 +18,8 @@ namespace NorsaLor.Models.Senior
         /// <summary>
         /// Read once, when the type is first used. File names are appended to it directly, with no
         /// separator added.
+        /// Every export in the process therefore writes to the same folder, and a later change to
+        /// the path is not picked up.
         /// </summary>
         private static string caminhoArquivo = Funcoes.getPathFiles();
         public string CliCodigo { get; set; }
@@ -57,11 +58,15 @@ namespace NorsaLor.Models.Senior
         /// "C" exports customers to a spreadsheet. Any other value, null included, exports
         /// suppliers to a semicolon-separated file. Returns the folder, not the full path of the
         /// file.
+        /// Executa a criação do arquivo de exportação (clientes em planilha, fornecedores em CSV)
+        /// e retorna a pasta onde ele é gravado.
         /// </summary>
+        /// <param name="tipo"> Tipo do arquivo a ser exportado. (C/F) </param>
         public static string geraArquivoExportacao(string tipo)
         {
             List<Senior> result = retornaDadosSenior(tipo);
             // The progress range equals the row count, and each exported row advances it by one.
+            // Each exporter must therefore call Funcoes.progressIncrement exactly once per record.
             Funcoes.progressStart(result.Count);
             if (tipo == "C")
                 exportarClientes(result);
@@ -70,6 +75,8 @@ namespace NorsaLor.Models.Senior
 
             Funcoes.progressFinish();
             MessageBox.Show("Exportação realizada com sucesso!");
+            // Only the folder is returned, because each exporter builds the timestamped file
+            // name itself.
             return caminhoArquivo;
         }
 
@@ -115,6 +122,7 @@ namespace NorsaLor.Models.Senior
                     // F. An F row gets the zero CNPJ in CLICGC and its own number in CLICPF. The
                     // billing IBGE code is looked up only when both the billing city and the
                     // billing CEP are present.
+                    // Blank strings hold the places of the columns this export does not fill.
                     var data = new string[] { c.CliCodigo, c.CliNome, c.CliComRza, c.CliNomFan, (!c.CliStt ? "A" : "I"),
                         "\'\'", "", "", "", c.CliCont, (c.CliContNas > new DateTime() ? c.CliContNas.ToString("dd/MM/yyyy") : ""), "", c.CliDDD,
                         c.CliTel, "", c.CliEmail, c.CliEmailNF, c.CliCEP, Funcoes.buscaCodigoIBGE(c.Cidade, c.UF, c.CliCEP), c.CliBai, c.CliEnd, c.CliEndN,
@@ -138,8 +146,11 @@ namespace NorsaLor.Models.Senior
 
         private static void exportarFornecedores(List<Senior> fornecedores)
         {
+            // No title row is written, and the rows are not padded against retornaTitulos("F").
             string fileName = "FornecedoresSenior" + DateTime.Now.ToString("ddMMyyHHmmss") + ".csv";
             // The default StreamWriter encoding is UTF-8 without a byte order mark.
+            // The append flag tests the folder, not the file, so it is always false: a file of the
+            // same name (an export in the same second) is replaced, as in exportarClientes.
             using (StreamWriter sw = new StreamWriter(caminhoArquivo + fileName, File.Exists(caminhoArquivo)))
             {
                 fornecedores.ForEach(f =>
@@ -148,6 +159,8 @@ namespace NorsaLor.Models.Senior
                     // "00042" becomes "000042". Fields are joined without quoting, so a semicolon
                     // inside a value adds a field. The last entry carries its own ";", so every
                     // line ends with a semicolon.
+                    // The field order must stay aligned with the supplier titles in
+                    // retornaTitulos("F"): 19 data fields, then 18 "Não" flags, 37 in all.
                     var data = new string[] { f.CliCodigo.ToString().PadLeft(6, '0'), /* Código Fornecedor*/
                         f.CliComRza, // Nome Fornecedor
                         f.CliNomFan, // Apelido Fornecedor
@@ -169,7 +182,7 @@ namespace NorsaLor.Models.Senior
                         (!f.CliStt ? "A" : "I"), // A-Ativo I-Inativo
                         "Não", "Não", "Não", "Não", "Não", "Não",
                         "Não", "Não", "Não", "Não", "Não", "Não",
-                        "Não", "Não", "Não", "Não", "Não", "Não",
+                        "Não", "Não", "Não", "Não", "Não",
                         "Não;",
                     };
                     // string.Join writes null entries, such as CliFax, which retornaDadosSenior
@@ -179,8 +192,17 @@ namespace NorsaLor.Models.Senior
                 });
             }
         }
+
+        /// <summary>
+        ///     Algoritmo de captura da query e retorno de uma lista de models.
+        /// </summary>
+        /// <param name="tipo"> Tipo do arquivo a ser exportado. (C/F) </param>
         private static List<Senior> retornaDadosSenior(string tipo)
         {
+            // For customers the filter becomes Tipo IN ('A', 'C'). For anything else it is Tipo IN
+            // (@tipo). Only the literal is concatenated, and the caller's value always goes
+            // through the parameter. The derived table keeps each customer's lowest active
+            // CodContato, so the LEFT JOIN yields at most one contact per customer.
             string sqlStr = @"SELECT
 	                c.CodCliente,
 	                c.Fantasia,
@@ -217,16 +239,16 @@ namespace NorsaLor.Models.Senior
                             SELECT MIN(pcs.CodContato)
 			                FROM ProspectsContatos pcs
 			                WHERE pcs.CodCliente = pc.CodCliente
-			                    AND ISNULL(pc.Inativo,0) = 0 
+			                    AND ISNULL(pcs.Inativo,0) = 0 
 		                )
 	                ) cc 
 	                ON (cc.CodCliente = c.CodCliente) 
                 WHERE Tipo in ( " + (tipo == "C" ? "'A' ," : "") + @" @tipo)
                 ORDER BY c.CodCLiente";
             List<Senior> result = new List<Senior>();
-            // ExecuteReader needs Program.strConn1 to be open already; this method neither opens
-            // nor closes it.
-            using (SqlCommand cmd = new SqlCommand(sqlStr, Program.strConn1))
+            // ExecuteReader needs the shared connection, Funcoes.connBanco, to be open already;
+            // this method neither opens nor closes it.
+            using (SqlCommand cmd = new SqlCommand(sqlStr, Funcoes.connBanco))
             {
                 // A null type is sent as an empty string.
                 cmd.Parameters.AddWithValue("@tipo", tipo ?? "");
@@ -239,12 +261,17 @@ namespace NorsaLor.Models.Senior
                         // both come from Fantasia, trimmed and upper-cased.
                         Senior obj = new Senior()
                         {
+                            // Codes are left-padded to 5 digits so that they sort and match as text.
                             CliCodigo = reader["CodCliente"].ToString().PadLeft(5, '0'),
                             CliComRza = reader["Nome"].ToString().Trim().ToUpper(),
                             CliNome = reader["Fantasia"].ToString().Trim().ToUpper(),
                             CliNomFan = reader["Fantasia"].ToString().Trim().ToUpper(),
+                            // A NULL Inativo comes back as 1 from the ISNULL in the query, so
+                            // records without a flag count as inactive.
                             CliStt = Convert.ToBoolean(reader["Inativo"]),
                             CliCont = reader["contNome"].ToString().Trim().ToUpper(),
+                            // A missing contact birth date must convert to DateTime.MinValue,
+                            // because the spreadsheet writes the date only when later than that.
                             CliContNas = Convert.ToDateTime(Funcoes.dbNull(reader, "contNascimento")),
                             CliTel = reader["Fone1"].ToString(),
                             CliEmail = reader["Email"].ToString(),
@@ -265,6 +292,7 @@ namespace NorsaLor.Models.Senior
                             CliDtCad = Convert.ToDateTime(Funcoes.dbNull(reader, "DataCadastro")),
                             Cidade = reader["Cidade"].ToString(),
                             UF = reader["Estado"].ToString(),
+                            // The billing city is read from the Praça column.
                             CidadeCob = reader["Praça"].ToString(),
                             UFCob = reader["EstadoCobrança"].ToString(),
                         };
@@ -281,7 +309,11 @@ namespace NorsaLor.Models.Senior
         /// <summary>
         /// "C" returns the 42 customer headers, in the same order as the row array built in
         /// exportarClientes. Any other value returns the supplier headers.
+        /// The 37 supplier headers likewise follow the row array built in exportarFornecedores, so
+        /// adding or moving a column means changing both places.
+        /// Retorna um array de strings contendo os titulos das colunas do arquivo exportado.
         /// </summary>
+        /// <param name="tipo"> Tipo do arquivo a ser exportado. (C/F) </param>
         private static string[] retornaTitulos(string tipo)
         {
             if (tipo == "C")
