@@ -16,7 +16,7 @@ CREATE TABLE ContasPagar (
     Série varchar(20),
     Operação varchar(20),
     Planílha int,
-    Vencimento datetime NULL,
+    DataVencimento datetime NULL,
     Observações varchar(500) NULL,
     FormaPgto varchar(20) NULL
 );

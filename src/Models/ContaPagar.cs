@@ -80,9 +80,9 @@ namespace NorsaLor.Models
         /// </summary>
         public static void ImportarContasPagar(ContaPagar conta)
         {
-            using (var cmd = new SqlCommand(@"INSERT INTO ContasPagar (Fornecedor, Empresa, DataEmissão, Número, Letra, Série, Operação, Vencimento,
+            using (var cmd = new SqlCommand(@"INSERT INTO ContasPagar (Fornecedor, Empresa, DataEmissão, Número, Letra, Série, Operação, DataVencimento,
                         ValorDuplicata, Observações, FormaPgto, CentroResultados, Pago, DataPagamento, Debito)
-                    VALUES (@Fornecedor, @Empresa, @DataEmissao, @Numero, @Letra, @Serie, @Operacao, @Vencimento,
+                    VALUES (@Fornecedor, @Empresa, @DataEmissao, @Numero, @Letra, @Serie, @Operacao, @DataVencimento,
                         @ValorDuplicata, @Observacoes, @FormaPgto, @CentroResultados, 0, NULL, 0)", Funcoes.connBanco))
             {
                 cmd.Parameters.AddWithValue("@Fornecedor", conta.CodPessoa);
@@ -92,7 +92,7 @@ namespace NorsaLor.Models
                 cmd.Parameters.AddWithValue("@Letra", conta.Parcela);
                 cmd.Parameters.AddWithValue("@Serie", conta.Serie);
                 cmd.Parameters.AddWithValue("@Operacao", conta.Operacao);
-                cmd.Parameters.AddWithValue("@Vencimento", conta.DataVencimento);
+                cmd.Parameters.AddWithValue("@DataVencimento", conta.DataVencimento);
                 cmd.Parameters.AddWithValue("@ValorDuplicata", conta.ValorDuplicata);
                 cmd.Parameters.AddWithValue("@Observacoes", conta.Observacao);
                 cmd.Parameters.AddWithValue("@FormaPgto", conta.FormaPagamento);

@@ -38,10 +38,8 @@ namespace NorsaLor.Models.CustoProduto
                 }
 
                 var worksheet = excelPackage.Workbook.Worksheets.First();
-                // A sheet with no used cells yields null rather than an empty list, so callers
-                // must handle both.
                 if (worksheet.Dimension == null)
-                    return null;
+                    return new List<CustoProduto>();
 
                 var lista = new List<CustoProduto>();
 
