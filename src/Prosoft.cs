@@ -603,9 +603,8 @@ namespace NorsaLor
                 foreach (DataRow rowFatura in semEntidade.Rows)
                 {
 
-                    // A DataRow returns DBNull rather than null for an empty column, so this test
-                    // only fires on a true null value.
-                    if (rowFatura["Descreve"] == null)
+                    // A DataRow returns DBNull rather than null for an empty column.
+                    if (rowFatura.IsNull("Descreve"))
                     {
                         retornoValidacao += string.Format("É necessário configurar o centro de resultados para a retenção de {0}. Entre em contato com o suporte! \n\r", rowFatura["Codigo"]);
                     }

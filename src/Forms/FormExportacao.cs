@@ -1,5 +1,6 @@
 using NorsaLor.Models;
 using NorsaLor.Models.Humanus;
+using NorsaLor.Models.Senior;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -31,6 +32,12 @@ namespace NorsaLor.Forms
         private const string PhoenixContabilExp = "Phoenix Contábil";
         private const string PhoenixFiscalExp = "Phoenix Fiscal";
         private const string F100SpedExp = "F100 SPED";
+        private const string ValorCobrancaExp = "Valor Cobrança";
+        private const string HumanusExp = "Humanus";
+        private const string SeniorClientesExp = "Senior Clientes";
+        private const string SeniorFornecedoresExp = "Senior Fornecedores";
+        private const string GarravioExp = "Garravio";
+        private const string ProsoftExp = "Prosoft";
 
         public FormExportacao()
         {
@@ -40,7 +47,8 @@ namespace NorsaLor.Forms
         private void FormExportacao_Load(object sender, EventArgs e)
         {
             dgEmpresas.DataSource = Empresa.listaEmpresas();
-            cbxExportacao.Items.AddRange(new object[] { PhoenixContabilExp, PhoenixFiscalExp, F100SpedExp });
+            cbxExportacao.Items.AddRange(new object[] { PhoenixContabilExp, PhoenixFiscalExp, F100SpedExp, ValorCobrancaExp,
+                HumanusExp, SeniorClientesExp, SeniorFornecedoresExp, GarravioExp, ProsoftExp });
             cbxExportacao.SelectedIndex = 0;
         }
 
@@ -50,13 +58,14 @@ namespace NorsaLor.Forms
             List<int> empresas = Empresa.retornaEmpresasSelecionadas(dgEmpresas);
             DateTime dataInicial = dtpInicial.Value.Date;
             DateTime dataFinal = dtpFinal.Value.Date;
+            bool senior = ExportacaoSenior();
 
-            if (!empresas.Any())
+            if (!senior && !empresas.Any())
             {
                 MessageBox.Show("Selecione ao menos uma empresa!", "Atenção", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 return;
             }
-            if (dataInicial > dataFinal)
+            if (!senior && dataInicial > dataFinal)
             {
                 MessageBox.Show("A data inicial deve ser anterior à data final!", "Atenção", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 return;
@@ -76,6 +85,24 @@ namespace NorsaLor.Forms
                     case F100SpedExp:
                         empresas.ForEach(empresa => F100Sped.gerarArquivoExportacao(empresa, dataInicial, dataFinal));
                         break;
+                    case ValorCobrancaExp:
+                        empresas.ForEach(empresa => ValorCobranca.geraArquivoExportacao(empresa, dataInicial, dataFinal, chkVencimentoOriginal.Checked));
+                        break;
+                    case HumanusExp:
+                        Humanus.geraArquivoExportacao(empresas, dataInicial, dataFinal);
+                        break;
+                    case SeniorClientesExp:
+                        Senior.geraArquivoExportacao("C");
+                        break;
+                    case SeniorFornecedoresExp:
+                        Senior.geraArquivoExportacao("F");
+                        break;
+                    case GarravioExp:
+                        new Garravio(dataInicial, dataFinal, empresas).Start();
+                        break;
+                    case ProsoftExp:
+                        new Prosoft(dataInicial, dataFinal, string.Join(",", empresas)).Start();
+                        break;
                 }
             }
             catch (Exception ex)
@@ -90,6 +117,16 @@ namespace NorsaLor.Forms
 
         private void cbxExportacao_SelectedIndexChanged(object sender, EventArgs e)
         {
+            chkVencimentoOriginal.Visible = cbxExportacao.Text == ValorCobrancaExp;
+            grpEmpresas.Enabled = dtpInicial.Enabled = dtpFinal.Enabled = !ExportacaoSenior();
+        }
+
+        /// <summary>
+        /// Senior exports every customer or supplier: it takes no company and no period.
+        /// </summary>
+        private bool ExportacaoSenior()
+        {
+            return cbxExportacao.Text == SeniorClientesExp || cbxExportacao.Text == SeniorFornecedoresExp;
         }
 
         private void InitializeComponent()

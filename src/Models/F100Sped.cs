@@ -54,14 +54,14 @@ namespace NorsaLor.Models
                         string campo11 = "\"01\"";
                         string campo12 = d.valorDuplicata;
                         string campo13 = "0.65";
-                        string campo14 = (Convert.ToDouble(d.valorDuplicata.Replace('.', ',')) * 0.0065).ToString("F2", ci);
+                        string campo14 = (Convert.ToDouble(d.valorDuplicata, ci) * 0.0065).ToString("F2", ci);
                         string campo15 = "\"01\"";
                         string campo16 = d.valorDuplicata;
                         string campo17 = "3.00";
                         // Same parse as the previous tax field, at a 3 percent rate: 1000.00 gives
                         // "30.00". The rate text written just before is fixed and does not come
                         // from the row's own COFINS rate.
-                        string campo18 = (Convert.ToDouble(d.valorDuplicata.Replace('.', ',')) * 0.03).ToString("F2", ci);
+                        string campo18 = (Convert.ToDouble(d.valorDuplicata, ci) * 0.03).ToString("F2", ci);
                         string campo19 = "\"06\"";
                         string campo20 = "0";
                         string campo21 = "\"" + d.textoRecibo + "\"";

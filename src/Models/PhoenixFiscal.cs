@@ -81,7 +81,7 @@ namespace NorsaLor.Models
                         sr.Append(phoenix.Cnpj);
                         sr.Append("NFS".PadRight(6));
                         sr.Append(phoenix.Serie.PadRight(4));
-                        sr.Append(phoenix.ContaContabil.PadRight(12));
+                        sr.Append(phoenix.ContaExportacaoSubConta.PadRight(12));
                         sr.Append(phoenix.CodServico.PadLeft(7, '0'));
                         sr.Append(phoenix.ValorNota);
                         // Two single-space filler columns between the note value and the ISS base.

@@ -709,7 +709,7 @@ namespace NorsaLor.Models.Prosoft
 						(Select Descreve from ContasCaixa Where CodCaixa = MC.Caixa) DescContaCaixa 
 					From 
 						MovimentoCaixa MC
-						Inner Join HistóricosCaixa HC On MC.Histórico = HC.CodHistórico and HC.Histórico like '%Transferencia%' or IsNull(TransferenciaCaixa, 0) = 1
+						Inner Join HistóricosCaixa HC On MC.Histórico = HC.CodHistórico and (HC.Histórico like '%Transferencia%' or IsNull(TransferenciaCaixa, 0) = 1)
 					Where
 						 MC.Movimento between '" + dataIni.ToString("yyyy-MM-dd") + "' and '" + dataFim.ToString("yyyy-MM-dd") + @"'
 						And MC.Empresa in (" + empresas + @")";
