@@ -46,6 +46,19 @@ namespace NorsaLor.Tests
                 Assert.True(Directory.Exists(pasta));
                 Assert.True(Funcoes.conectadoBanco);
             }
+
+            // Reopened, the dialog shows what was saved, and Gravar with those values keeps it.
+            using (var caixas = new Caixas())
+            using (var form = new FormOptions())
+            {
+                Tela.Clicar(form, "FormOptions_Load");
+                Assert.Equal(banco.ArquivoIni, Tela.Campo<TextBox>(form, "txtCaminhoConfigIni").Text);
+                Assert.Equal(pasta, Tela.Campo<TextBox>(form, "txtPath").Text);
+                Tela.Clicar(form, "BtnGravar_Click");
+
+                Assert.Equal("Configurações salvas e conexão estabelecida com sucesso!", caixas.Ultima);
+                Assert.Equal(banco.ArquivoIni, File.ReadAllText(Funcoes.ArquivoConfigDorveTro));
+            }
         }
 
         [Fact]

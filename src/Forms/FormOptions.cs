@@ -188,10 +188,11 @@ namespace NorsaLor.Forms
                 txtBanco.Text = banco;
                 txtUsuario.Text = usuario;
                 txtSenha.Text = senha;
+                txtCaminhoConfigIni.Text = caminhoIni;
 
-                // The export folder comes from the app settings, not from the INI. A missing key
-                // leaves the box empty.
-                var caminhoExportacao = ConfigurationManager.AppSettings.Get("CaminhoExportacao");
+                // The export folder comes from the program's .config, read afresh, not from the
+                // INI. A missing key leaves the box empty.
+                var caminhoExportacao = Models.Funcoes.ConfiguracaoDoPrograma().AppSettings.Settings["CaminhoExportacao"]?.Value;
                 txtPath.Text = caminhoExportacao ?? string.Empty;
             }
             catch (Exception ex)

@@ -165,7 +165,7 @@ namespace NorsaLor.Models
         /// O arquivo .config do programa, lido de novo a cada chamada: no Mono, RefreshSection não
         /// recarrega o que ConfigurationManager.AppSettings já leu.
         /// </summary>
-        private static Configuration ConfiguracaoDoPrograma()
+        internal static Configuration ConfiguracaoDoPrograma()
         {
             return ConfigurationManager.OpenMappedExeConfiguration(
                 new ExeConfigurationFileMap { ExeConfigFilename = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile }, ConfigurationUserLevel.None);
