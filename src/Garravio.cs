@@ -127,6 +127,7 @@ namespace NorsaLor
         /// </summary>
         public void CreateSheet()
         {            
+            this._excelPackage?.Dispose();
             this._excelPackage = new ExcelPackage();
             this._workbook = this._excelPackage.Workbook;
             this._workbook.Properties.Author = "SollaNix";
@@ -621,9 +622,9 @@ namespace NorsaLor
             }
             // The file name carries only the day and the company, so running again on the same day
             // for the same company writes to the same path.
-            // For example company 7 gives "ExportacaoGarravio_<dd-MM-yyyy>_empresa7.xls". Dashes
+            // For example company 7 gives "ExportacaoGarravio_<dd-MM-yyyy>_empresa7.xlsx". Dashes
             // are used because '/' cannot appear in a file name.
-            var path = Funcoes.getPathFiles() + "\\ExportacaoGarravio_" + DateTime.Now.ToString("dd-MM-yyyy") + "_empresa"+_empresa.ToString()+".xls";
+            var path = Funcoes.getPathFiles() + "\\ExportacaoGarravio_" + DateTime.Now.ToString("dd-MM-yyyy") + "_empresa"+_empresa.ToString()+".xlsx";
             // Any existing file is deleted first, so the new export replaces it.
             if (File.Exists(path))
             {

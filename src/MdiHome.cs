@@ -76,14 +76,16 @@ namespace NorsaLor
 
         private void optionsToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            new FormOptions().ShowDialog(this);
+            using (var form = new FormOptions())
+                form.ShowDialog(this);
         }
 
         private void configuracoesAvancadasToolStripMenuItem_Click(object sender, EventArgs e)
         {
             if (Funcoes.conectadoBanco)
             {
-                new FormConfig(this).ShowDialog(this);
+                using (var form = new FormConfig(this))
+                    form.ShowDialog(this);
             }
             else
             {
@@ -94,37 +96,44 @@ namespace NorsaLor
 
         private void novaExportacaoToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            new FormExportacao().ShowDialog(this);
+            using (var form = new FormExportacao())
+                form.ShowDialog(this);
         }
 
         private void tabelaPrecosToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            new FormImportacao().ShowDialog(this);
+            using (var form = new FormImportacao())
+                form.ShowDialog(this);
         }
 
         private void custoProdutosToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            new FormAtualizarCustoProduto().ShowDialog(this);
+            using (var form = new FormAtualizarCustoProduto())
+                form.ShowDialog(this);
         }
 
         private void atualizacaoDeOSsToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            new FormAtualizacaoOSsNotasAutoDefesa().ShowDialog(this);
+            using (var form = new FormAtualizacaoOSsNotasAutoDefesa())
+                form.ShowDialog(this);
         }
 
         private void contasAPagarToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            new FormImportacaoContasPagar().ShowDialog(this);
+            using (var form = new FormImportacaoContasPagar())
+                form.ShowDialog(this);
         }
 
         private void configuracoesBasicasToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            new FormOptions().ShowDialog(this);
+            using (var form = new FormOptions())
+                form.ShowDialog(this);
         }
 
         private void lancamentoPrevisaoOrcamentariaToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            new FormlancamentoPrevisaoOrcamentaria().ShowDialog(this);
+            using (var form = new FormlancamentoPrevisaoOrcamentaria())
+                form.ShowDialog(this);
         }
 
         private void fileMenu_Click(object sender, EventArgs e)

@@ -33,8 +33,15 @@ namespace NorsaLor.Tests
             {
                 Tela.Campo<TextBox>(form, "txtPlanilha").Text = arquivo;
                 Tela.Clicar(form, "btnValidar_Click");
-
+                // Another file without orders clears the grid and Atualizar until the first is validated again.
                 var grade = Tela.Campo<DataGridView>(form, "dgOrdemServico");
+                Tela.Campo<TextBox>(form, "txtPlanilha").Text = Planilha.Gravar(banco, "Outra", Cabecalho, new object[] { 1, "X", 9101 });
+                Tela.Clicar(form, "btnValidar_Click");
+                Assert.Null(grade.DataSource);
+                Assert.False(Tela.Campo<Button>(form, "btnAtualizar").Enabled);
+                Tela.Campo<TextBox>(form, "txtPlanilha").Text = arquivo;
+                Tela.Clicar(form, "btnValidar_Click");
+
                 Assert.Equal(2, ((BindingSource)grade.DataSource).Count);
                 var os = (OrdemServico)((BindingSource)grade.DataSource)[0];
                 Assert.Equal("JOAO", os.UltUsuarioAlteracao);

@@ -87,6 +87,8 @@ namespace NorsaLor.Tests
         public void LoginValidoMostraOsMenusRegistraOAcessoELembraOUsuario()
         {
             File.WriteAllText(Funcoes.ArquivoConfigDorveTro, banco.ArquivoIni);
+            string outraChave = "Pasta=C:\\Users\\maria\\exportacao\r\n";
+            File.WriteAllText(banco.ArquivoIni, File.ReadAllText(banco.ArquivoIni, Encoding.GetEncoding(1252)).Replace("Login=", outraChave + "Login="), Encoding.GetEncoding(1252));
             int acessos = Convert.ToInt32(banco.Sql("SELECT COUNT(1) FROM LogInOutUsuário WHERE Usuário = 'MARIA'"));
             using (var caixas = new Caixas())
             using (var mdi = new MdiHome())
@@ -114,6 +116,18 @@ namespace NorsaLor.Tests
                 Assert.Equal("maria@empresa.example", login.TextBoxEmail.Text);
                 Assert.StartsWith("Bom trabalho!", login.LbMensagem.Text);
             }
+
+            // Changing the remembered user, and then forgetting it, touches only the Login line.
+            foreach (var (usuario, lembrar, linha) in new[] { ("jose", true, "Login=jose\r\n"), ("maria", true, "Login=maria\r\n"), ("maria", false, "Login=\r\n") })
+                using (var caixas = new Caixas())
+                using (var login = new global::Forms.FrmLogin())
+                {
+                    login.txtNomeUsuario.Text = usuario;
+                    login.txtSenha.Text = "maria@2024";
+                    login.ChkLembrarUsuario.Checked = lembrar;
+                    Tela.Clicar(login, "BtnOK_Click");
+                    Assert.EndsWith(outraChave + linha, File.ReadAllText(banco.ArquivoIni, Encoding.GetEncoding(1252)));
+                }
         }
 
         [Theory]

@@ -47,13 +47,20 @@ namespace NorsaLor.Tests
                     (3505, 36, 3501, '704', 'E', 0, 70, 70, '2023-03-10', '2023-03-10')");
             string pasta = ExportacaoPhoenixTests.PastaExportacao(banco, "valor-cobranca");
 
+            // A file that can't be written marks no receivable and leaves the connection usable.
+            Directory.Delete(pasta);
+            using (var caixas = new Caixas())
+                Assert.Equal("", ValorCobranca.geraArquivoExportacao(35, Inicio, Fim, false));
+            Assert.Equal(0, Convert.ToInt32(banco.Sql("SELECT COUNT(1) FROM ContasReceber WHERE Empresa = 35 AND NomeAssessoria = 'VALOR'")));
+            Directory.CreateDirectory(pasta);
+
             using (var caixas = new Caixas())
             {
                 Assert.NotEqual("", ValorCobranca.geraArquivoExportacao(35, Inicio, Fim, false));
                 Assert.Equal("Exportação realizada com sucesso!", caixas.Ultima);
             }
 
-            var linhas = Linhas(Directory.GetFiles(pasta, "CobrancaValor*.xls").Single(), 18);
+            var linhas = Linhas(Directory.GetFiles(pasta, "CobrancaValor*.xlsx").Single(), 18);
             Assert.Equal(3, linhas.Count);
             Assert.Equal("DUPLICATA|SPC/SERASA|CPF|NOME|ENDERECO|COMPLEMENTO|BAIRRO|CIDADE|UF|CEP|FONE|FONE_EMPRESA|FONE2|FONE3|EMAIL|VALOR|VENCIMENTO|PARCELA", linhas[0]);
             Assert.Contains("700|SIM|111.111.111-11|DEVEDOR UM|RUA COBRANCA , 55|SALA 2|CENTRO|LONDRINA|PR|86010-000|4133334444||||cobranca@x|100,00|10/03/2023|A", linhas);
@@ -72,7 +79,7 @@ namespace NorsaLor.Tests
         public void HumanusAtualizaAGprsComOInssDoPeriodoERelataOsClientesNaoEncontrados()
         {
             banco.Sql(@"INSERT INTO Empresas (CodEmpresa, Unidade, EstabelecimentoFortes) VALUES (36, 1, '5'), (37, 1, '6');
-                INSERT INTO Clientes (CodCliente, Nome, Tipo, ContaExportacao) VALUES (3601, 'Tomador Um', 'C', '5-120;6-130'), (3602, 'Tomador Dois', 'C', '5-999'), (3603, 'Tomador Tres', 'C', NULL);
+                INSERT INTO Clientes (CodCliente, Nome, Tipo, ContaExportacao) VALUES (3601, 'Tomador Um', 'C', '5-120;6-130;5-121'), (3602, 'Tomador Dois', 'C', '5-999'), (3603, 'Tomador Tres', 'C', NULL);
                 INSERT INTO NotasFiscaisSaída (CodInterno, Empresa, Cliente, NúmeroNota, DataEmissão, Status, DINSS, VINSS, RetComINSS) VALUES
                     (3601, 36, 3601, 801, '2023-03-05', 'A', 1, 100, 10), (3602, 36, 3601, 802, '2023-03-06', 'A', 1, 50, NULL), (3603, 37, 3601, 803, '2023-03-07', 'A', 1, 70, 0),
                     (3604, 36, 3602, 804, '2023-03-08', 'A', 1, 30, 0), (3605, 36, 3603, 805, '2023-03-09', 'A', 1, 40, 0), (3606, 36, 3601, 806, '2023-04-05', 'A', 1, 1000, 0);
@@ -131,7 +138,7 @@ namespace NorsaLor.Tests
                 Assert.Equal(new[] { "Exportação realizada com sucesso!", "Exportação realizada com sucesso!" }, caixas.Textos);
             }
 
-            var clientes = Linhas(Directory.GetFiles(pasta, "ClientesSenior*.xls").Single(), 42);
+            var clientes = Linhas(Directory.GetFiles(pasta, "ClientesSenior*.xlsx").Single(), 42);
             Assert.StartsWith("CLICODIGO|CLINOME|CLICOMRZA|CLINOMFAN|CLISTT|", clientes[0]);
             Assert.Contains("03901|CLI SENIOR|CLIENTE SENIOR LTDA|CLI SENIOR|A|''||||CONTATO UM|02/01/1980||41|33334444||c@x|c@x|80000-000|0||Rua A|1|||J|12.345.678/0001-99||9090||||||||||||C||01/05/2020", clientes);
             Assert.Contains(clientes, l => l.StartsWith("03903|AMBOS|AMBOS SENIOR|AMBOS|I|"));
@@ -174,7 +181,7 @@ namespace NorsaLor.Tests
                 Assert.Equal("Exportação realizada com sucesso!", caixas.Ultima);
             }
 
-            var linhas = Linhas(Directory.GetFiles(pasta, "CobrancaValor*.xls").Single(), 18);
+            var linhas = Linhas(Directory.GetFiles(pasta, "CobrancaValor*.xlsx").Single(), 18);
             Assert.Equal(2, linhas.Count);
             Assert.EndsWith("|900|", "|" + linhas[1].Split('|')[0] + "|");
             Assert.EndsWith("10/02/2023|A", linhas[1]);

@@ -48,7 +48,7 @@ namespace NorsaLor.Tests
                     (4103, 41, 4103, 4102, '2023-03-06', NULL, 0, 50, 0, '22', 'D', 4108);
                 INSERT INTO MovimentoCaixa (CodInterno, Planílha, Empresa, Caixa, Movimento, Entrada, Saída, Complemento, CentroResultados, Histórico, Eliminado) VALUES
                     (4102, 4102, 41, 41, '2023-03-10', 0, 200, 'PAGTO 11-A', 4101, 42, 0), (4104, 4104, 41, 41, '2023-03-20', 450, 0, 'RECTO 21-C', 4102, 42, 0),
-                    (4105, 4105, 41, 41, '2023-03-25', 0, 75, 'DESPESA AVULSA', NULL, 41, 0);
+                    (4105, 4105, 41, 41, '2023-03-25', 0, 75, 'DESPESA AVULSA', NULL, 41, 0), (4106, 4106, 42, 41, '2023-03-26', 0, 60, 'DESPESA EMPRESA 42', NULL, 41, 0);
                 INSERT INTO ContasMovimento (CodInterno, Duplicata, RecPag, FormaPgto, DataMovimento, Valor, PlanílhaCaixa) VALUES
                     (4102, 4102, 'P', 'Dinheiro', '2023-03-10', 200, 4102), (4103, 4102, 'R', 'Boleto', '2023-03-20', 450, 4104)");
             string pasta = ExportacaoPhoenixTests.PastaExportacao(banco, "garravio");
@@ -61,7 +61,7 @@ namespace NorsaLor.Tests
             Assert.Contains("Não foi encontrado conta de exportação configurado para o cliente 4103. Por favor, verifique!", FecharErros());
 
             List<string> linhas;
-            using (var pacote = new ExcelPackage(new FileInfo(Directory.GetFiles(pasta, "ExportacaoGarravio_*_empresa41.xls").Single())))
+            using (var pacote = new ExcelPackage(new FileInfo(Directory.GetFiles(pasta, "ExportacaoGarravio_*_empresa41.xlsx").Single())))
             {
                 var planilha = pacote.Workbook.Worksheets.First();
                 linhas = Enumerable.Range(1, planilha.Dimension.End.Row).Select(l => string.Join("|", Enumerable.Range(1, 7).Select(c => planilha.Cells[l, c].Text))).ToList();
@@ -75,7 +75,7 @@ namespace NorsaLor.Tests
                 "25/03/2023|00004101|11|75.00||DESPESA AVULSA|1",
                 "02/03/2023|00004101|2101|300.00||LANÇAMENTO NOTA FISCAL ENTRADA N: 55 SERIE: 1 CFOP: 1933 - Fornecedor G|1" })
                 Assert.Contains(linha, linhas);
-            Assert.DoesNotContain(linhas, l => l.Contains("999.00") || l.Contains("22-D"));
+            Assert.DoesNotContain(linhas, l => l.Contains("999.00") || l.Contains("22-D") || l.Contains("EMPRESA 42"));
         }
 
         [Fact]

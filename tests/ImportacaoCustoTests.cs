@@ -23,7 +23,7 @@ namespace NorsaLor.Tests
             banco.Sql("INSERT INTO Empresas (CodEmpresa, Unidade, RazãoSocial, Conciliadora) VALUES (71, 7, 'LOJA A', 71), (72, 7, 'LOJA B', 71)");
             banco.Sql("INSERT INTO Produtos (CodProduto, CodFabricante, Descriçao, Custo) VALUES (7001, 'C-100', 'CABO', 10)");
             banco.Sql("INSERT INTO LocalizaProdutos (CodProduto, CodEmpresa, TipoEstoque, Custo, EventosProduto) VALUES (7001, 71, 1, 10, 'criado'), (7001, 72, 1, 10, NULL)");
-            string arquivo = Planilha.Gravar(banco, "Custos", new object[] { "Código", "Custo" }, new object[] { "C-100", "R$ 12,50" }, new object[] { "X-999", 5 });
+            string arquivo = Planilha.Gravar(banco, "Custos", new object[] { "Código", "Custo" }, new object[] { "c-100", "R$ 12,50" }, new object[] { "X-999", 5 });
 
             using (var caixas = new Caixas())
             using (var form = new FormAtualizarCustoProduto())

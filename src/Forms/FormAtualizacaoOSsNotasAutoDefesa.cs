@@ -72,13 +72,15 @@ namespace NorsaLor.Forms
 
         private void btnAnexarPlanilha_Click(object sender, EventArgs e)
         {
-            OpenFileDialog openFileDialog = new OpenFileDialog();
-            openFileDialog.Filter = "Excel Files|*.xls;*.xlsx;";
-            openFileDialog.Title = "Selecione o Arquivo";
-            if (openFileDialog.ShowDialog() == DialogResult.OK)
+            using (OpenFileDialog openFileDialog = new OpenFileDialog())
             {
-                string fileName = openFileDialog.FileName;
-                txtPlanilha.Text = fileName;
+                openFileDialog.Filter = "Excel Files|*.xls;*.xlsx;";
+                openFileDialog.Title = "Selecione o Arquivo";
+                if (openFileDialog.ShowDialog() == DialogResult.OK)
+                {
+                    string fileName = openFileDialog.FileName;
+                    txtPlanilha.Text = fileName;
+                }
             }
         }
 
@@ -123,6 +125,9 @@ namespace NorsaLor.Forms
                 btnAtualizar.Enabled = true;
                 return;
             }
+            // A file without orders also clears what an earlier Validar showed.
+            dgOrdemServico.DataSource = null;
+            btnAtualizar.Enabled = false;
             MessageBox.Show("A aba \"DadosTransporte\", não foi encontrada na planilha selecionada!");
         }
 

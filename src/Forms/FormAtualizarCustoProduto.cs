@@ -51,13 +51,15 @@ namespace NorsaLor.Forms
 
         private void btnAnexarPlanilha_Click(object sender, EventArgs e)
         {
-            OpenFileDialog openFileDialog = new OpenFileDialog();
-            openFileDialog.Filter = "Excel Files|*.xls;*.xlsx;";
-            openFileDialog.Title = "Selecione o Arquivo";
-            if (openFileDialog.ShowDialog() == DialogResult.OK)
+            using (OpenFileDialog openFileDialog = new OpenFileDialog())
             {
-                var caminhoArquivo = openFileDialog.FileName;
-                txtPlanilha.Text = caminhoArquivo;
+                openFileDialog.Filter = "Excel Files|*.xls;*.xlsx;";
+                openFileDialog.Title = "Selecione o Arquivo";
+                if (openFileDialog.ShowDialog() == DialogResult.OK)
+                {
+                    var caminhoArquivo = openFileDialog.FileName;
+                    txtPlanilha.Text = caminhoArquivo;
+                }
             }
         }
 

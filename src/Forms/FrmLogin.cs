@@ -149,7 +149,7 @@ namespace Forms
                     string senhaInformada = txtSenha.Text.Trim().ToUpper();
                     string senhaArmazenada = model.SenhaUsuarioDescriptografada;
 
-                    if (!Funcoes.pesquisa("Codigo", "DadosEntidades", "CodEntidade = 341").ToString().Contains("-1") && Desenvolvedor())
+                    if (!Funcoes.pesquisa("Codigo", "DadosEntidades", "CodEntidade = 341").ToString().Contains("-1") && Desenvolvedor() && senhaInformada == senhaArmazenada)
                     {
                         loginValido = true;
                     }
@@ -282,7 +282,7 @@ namespace Forms
 
                         if (!string.IsNullOrEmpty(loginAtual) && ChkLembrarUsuario.Checked)
                         {
-                            conteudoAtualizado = conteudoAtualizado.Replace(loginAtual.ToLower(), novoLogin.ToLower());
+                            conteudoAtualizado = conteudoAtualizado.Replace("Login=" + loginAtual.ToLower(), "Login=" + novoLogin.ToLower());
                         }
                         else if (string.IsNullOrWhiteSpace(loginAtual) && ChkLembrarUsuario.Checked)
                         {
@@ -290,7 +290,7 @@ namespace Forms
                         }
                         else if (!string.IsNullOrWhiteSpace(loginAtual) && !ChkLembrarUsuario.Checked)
                         {
-                            conteudoAtualizado = conteudoAtualizado.Replace(loginAtual.ToLower(), string.Empty);
+                            conteudoAtualizado = conteudoAtualizado.Replace("Login=" + loginAtual.ToLower(), "Login=");
                         }
 
                         File.WriteAllText(vTextoArquivoINI, conteudoAtualizado, Encoding.GetEncoding(1252));

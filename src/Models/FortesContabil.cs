@@ -23,6 +23,9 @@ namespace NorsaLor.Models
             {
                 string arquivo = Funcoes.getPathFiles();
                 arquivo += "FortesContabil"+DateTime.Now.ToString("ddMMyyHHmmss")+".CT";
+                // A run that failed part way leaves the counters filled, so they are reset here.
+                countRows = 0;
+                sumValues = 0;
 
                 FortesContabil fc = retornaEstabelecimento(codigoEmpresa);
 
@@ -58,10 +61,11 @@ namespace NorsaLor.Models
                 mensagemErro = "";
                 return arquivo;
             }
-            catch
+            catch (Exception ex)
             {
-                // Any failure returns an empty path instead of throwing; callers have to check for
-                // it.
+                // Any failure is shown and returns an empty path instead of throwing; callers have
+                // to check for it.
+                MessageBox.Show(ex.Message);
                 return "";
             }
         }
@@ -138,7 +142,7 @@ namespace NorsaLor.Models
             linha += sumValues.ToString("F2", ci).PadLeft(15, ' ');
             sw.WriteLine(linha);
             // The static counters are reset here so that the next export starts from zero; if an
-            // exception occurs before this point they carry over into the next run.
+            // exception occurs before this point the next export resets them when it starts.
             countRows = 0;
             sumValues = 0;
         }
@@ -161,10 +165,8 @@ namespace NorsaLor.Models
                         }
                         catch
                         {
-                            MessageBox.Show("Conta exportação não configurada no cadastro da empresa "+codigoEmpresa);
-                            // If the account is not configured, the establishment code stays 0 and
-                            // the export still runs.
-                            return fc;
+                            // If the account is not configured, the export stops and shows this.
+                            throw new Exception("Conta exportação não configurada no cadastro da empresa "+codigoEmpresa);
                         }
 
                         try
@@ -173,8 +175,7 @@ namespace NorsaLor.Models
                         }
                         catch
                         {
-                            MessageBox.Show("Código do estabelecimento não configurada no cadastro da empresa " + codigoEmpresa);
-                            return fc;
+                            throw new Exception("Código do estabelecimento não configurada no cadastro da empresa " + codigoEmpresa);
                         }
                     }
                     return fc;

@@ -36,14 +36,14 @@ namespace NorsaLor.Models
 
         /// <summary>
         /// The line counter is static and grows with every record written across all the add
-        /// methods, and only addTRA resets it.
+        /// methods. addTRA resets it, and so does the start of every export.
         /// </summary>
         private static int quantidadeLinhas;
         private static DateTime dataInicialCabecalho;
         private static DateTime dataFinalCabecalho;
         /// <summary>
         /// mensagemErro is static and accumulates messages during data loading and writing. The
-        /// export clears it after reporting.
+        /// export clears it when it starts and after reporting.
         /// </summary>
         public static string mensagemErro = "";
 
@@ -70,6 +70,11 @@ namespace NorsaLor.Models
                 // than dtIni/dtFim. They must therefore be set before getDados runs.
                 dataInicialCabecalho = dataInicial;
                 dataFinalCabecalho = dataFinal;
+                // A run that failed part way leaves the statics filled, so they are reset here.
+                quantidadeLinhas = 0;
+                mensagemErro = "";
+                uniMedidas = new List<string>();
+                codProdutos = new List<int>();
 
                 FortesFiscal dados = FortesFiscal.getDados(codigoEmpresa, dataInicial, dataFinal);
 
@@ -156,8 +161,7 @@ namespace NorsaLor.Models
                 }
 
                 // codProdutos and uniMedidas are static and are read by getDados to build the PRO
-                // and UND records. They are cleared only on this success path; the error returns
-                // and the catch leave whatever they already hold for the next call.
+                // and UND records. They are cleared here and again when the next export starts.
                 uniMedidas = new List<string>();
                 codProdutos = new List<int>();
 
@@ -194,13 +198,13 @@ namespace NorsaLor.Models
                             try
                             {
                                 // A missing or non-numeric value makes the conversion throw. The
-                                // user is warned, and ff returns with the remaining settings at
-                                // defaults and no documents loaded.
+                                // error goes into mensagemErro, which stops the export, and ff
+                                // returns with no documents loaded.
                                 ff.codFortes = Convert.ToInt32(Funcoes.dbNull(rEmp, "ContaExportacao"));
                             }
                             catch
                             {
-                                MessageBox.Show("Conta exportação não configurada no cadastro da empresa " + codigoEmpresa);
+                                mensagemErro = mensagemErro + "Conta exportação não configurada no cadastro da empresa " + codigoEmpresa + "\n";
                                 return ff;
                             }
 
@@ -210,7 +214,7 @@ namespace NorsaLor.Models
                             }
                             catch
                             {
-                                MessageBox.Show("Código do estabelecimento não configurada no cadastro da empresa " + codigoEmpresa);
+                                mensagemErro = mensagemErro + "Código do estabelecimento não configurada no cadastro da empresa " + codigoEmpresa + "\n";
                                 return ff;
                             }
 
@@ -344,7 +348,7 @@ namespace NorsaLor.Models
             string s = Funcoes.isNumeric(par.enderecoNumero) ? par.enderecoNumero : "";
             string t = Funcoes.RemoveAccents(par.complemento).Trim().Length > 20 ? Funcoes.RemoveAccents(par.complemento).Trim().Substring(0, 20) : Funcoes.RemoveAccents(par.complemento).Trim();
             string u = par.bairro.Trim().Length > 50 ? par.bairro.Trim().Substring(0, 50) : par.bairro.Trim();
-            string v = par.cep.Replace(".", ",").Replace("-", "");
+            string v = par.cep.Replace(".", "").Replace("-", "");
             string w = Funcoes.buscaCodigoIBGE(par.municipio, par.uf, par.cep);
             // A municipality lookup that returns "0" is written as blank.
             string z = w == "0" ? "" : w;
@@ -515,9 +519,9 @@ namespace NorsaLor.Models
                          );
 
             // The line order per received service note is ESI, then IES, then OVE (only if not
-            // cancelled), then the FES block.
+            // cancelled and it has instalments), then the FES block.
             addIES(sw, nfe, optanteSimples);
-            if (!nfe.cancelada)
+            if (!nfe.cancelada && nfe.duplicatas.Any())
             {
                 addOVE(sw, nfe);
             }
@@ -568,8 +572,8 @@ namespace NorsaLor.Models
         {
             string c = "OVE";
             // Takes the account from the first instalment, so the note must have at least one
-            // duplicata. addESI calls this for every note that is not cancelled, without checking
-            // the count.
+            // duplicata. addESI calls this only for a note that is not cancelled and has
+            // instalments.
             string d = nfe.duplicatas[0].contaExportacao;
             string e = nfe.valor.ToString("F2", ci);
             quantidadeLinhas++;
@@ -1011,10 +1015,10 @@ namespace NorsaLor.Models
                 if (arrProdComDif.Any())
                 {
                     decimal vBase = arrProdComDif.Sum(item => item.valorBaseIcmsDif);
-                    // The rates of the items are summed, not averaged. Two items at 12.00 each
-                    // give 24.00.
-                    decimal aInterna = arrProdComDif.Sum(item => item.aliqInternaIcmsDif);
-                    decimal aInterestadual = arrProdComDif.Sum(item => item.aliqInterestaIcmsDif);
+                    // The record holds one rate, so the items' rates are not summed; the highest
+                    // is taken. Two items at 12.00 each give 12.00.
+                    decimal aInterna = arrProdComDif.Max(item => item.aliqInternaIcmsDif);
+                    decimal aInterestadual = arrProdComDif.Max(item => item.aliqInterestaIcmsDif);
 
 
                     addDNM(sw, vBase, aInterna, aInterestadual);

@@ -57,8 +57,8 @@ namespace NorsaLor.Models
                 Funcoes.propriedades.expPhoenixContabilCont++;
                 // The file name holds only the company label and the year of the end date, so two
                 // exports ending in the same year overwrite each other. Example: company 1 ending
-                // in a 2023 month gives "ADB_2023_Lctos.xls".
-                path += string.Format("{0}_{1}_Lctos.xls", empresa, dataFinal.Year);
+                // in a 2023 month gives "ADB_2023_Lctos.xlsx".
+                path += string.Format("{0}_{1}_Lctos.xlsx", empresa, dataFinal.Year);
 
                 using (var package = new ExcelPackage())
                 {
@@ -104,8 +104,7 @@ namespace NorsaLor.Models
 
                     });
 
-                    // GetAsByteArray produces an Open XML workbook even though the extension is
-                    // .xls.
+                    // GetAsByteArray produces an Open XML workbook, hence the .xlsx extension.
                     File.WriteAllBytes(path, package.GetAsByteArray());
 
                 }
@@ -133,9 +132,8 @@ namespace NorsaLor.Models
                 errorList = "";
                 var list = new List<MovimentosPhoenix>();
 
-                // UNION, not UNION ALL, drops rows that are identical in every selected column, so
-                // two equal movements on the same date collapse into one. Value takes the outflow
-                // when the inflow is 0, and Tipo is 'E' for any non-zero inflow.
+                // UNION ALL keeps two equal movements on the same date as two rows. Value takes the
+                // outflow when the inflow is 0, and Tipo is 'E' for any non-zero inflow.
                 string sql = @"SELECT cm.DataMovimento, (case mc.Entrada when 0 then mc.Saída else mc.Entrada end ) Valor,
                                     ISNULL(ISNULL(sc.ContaExportacao, c.ContaExportacao ),'') ContaExportacao, 
                                     cm.RecPag , (case mc.Entrada when 0 then 'S' else 'E' end ) Tipo,
@@ -151,7 +149,7 @@ namespace NorsaLor.Models
 	                                LEFT JOIN SubContas sc ON (hc.CentroResultados = sc.CodInterno)
                                 WHERE cm.DataMovimento BETWEEN @dtIni AND @dtFim 
                                 AND cm.RecPag = 'P' AND cp.Empresa = @empresa
-                                UNION 
+                                UNION ALL
                                 SELECT cm.DataMovimento, (case mc.Entrada when 0 then mc.Saída else mc.Entrada end ) Valor,
                                     ISNULL(ISNULL(sc.ContaExportacao, c.ContaExportacao ),'') ContaExportacao, 
                                     cm.RecPag, (case mc.Entrada when 0 then 'S' else 'E' end ) Tipo, 

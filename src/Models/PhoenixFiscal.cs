@@ -209,8 +209,8 @@ namespace NorsaLor.Models
                 phoenix.ValorISS = FormatNumber(dr, "iss");
                 // On input invoices the ISS base and rate are exported only when retained ISS is
                 // positive; the other withheld taxes are always exported.
-                phoenix.BaseISS = Convert.ToDecimal(dr["iss"]) > 0 ? FormatNumber(dr, "BaseISS") : "0";
-                phoenix.AliquotaISS = Convert.ToDecimal(dr["iss"]) > 0 ? FormatNumber(dr, "PercentualISS", 4) : "0";
+                phoenix.BaseISS = Convert.ToDecimal(Funcoes.dbNull(dr, "iss")) > 0 ? FormatNumber(dr, "BaseISS") : "0";
+                phoenix.AliquotaISS = Convert.ToDecimal(Funcoes.dbNull(dr, "iss")) > 0 ? FormatNumber(dr, "PercentualISS", 4) : "0";
                 phoenix.ValorCofins = FormatNumber(dr, "cofins");
                 phoenix.ValorPIS = FormatNumber(dr, "pis");
                 phoenix.ValorCSLL = FormatNumber(dr, "csll");
@@ -238,15 +238,16 @@ namespace NorsaLor.Models
             get
             {
                 // Output service invoices (CFOP 5933/6933) that have an issued NFS-e, taken once
-                // through ordinary receivables and once through grouped receivables; UNION removes
-                // rows found by both.
+                // through ordinary receivables and once through grouped receivables; an invoice
+                // with grouped receivables comes only from the second. The participant is the
+                // client.
                 return @"SELECT nfs.DataEmissão, nfs.NúmeroNota Numero, nfs.Série Serie,nfs.ValorNF ValorNota,
 	                 sc.ContaExportacao, nfs.CodTipoServiço CodTipoServico,
 	                 nfs.VISS iss, nfs.DISS,nfs.ISS PercentualISS, nfs.BaseISS,
 	                 nfs.DCOFINS, nfs.DPIS, nfs.DCSLL, nfs.DIRPF,  nfs.DINSS,
 	                 nfs.VCOFINS cofins, nfs.VPIS pis, nfs.VCSLL csll,nfs.VIRPF,nfs.VINSS,
-	                 e.CGC CNPJ, e.RazãoSocial, e.Município, e.Uf,  e.Cep, 
-                    e.InscriçãoEstadual, e.ContaExportacao ContaExportacaoEmpresa,
+	                 c.CGCCPF CNPJ, c.Nome RazãoSocial, c.Cidade Município, c.Estado Uf,  c.CEP Cep, 
+                    c.InscriçãoEstadual, e.ContaExportacao ContaExportacaoEmpresa,
                     (nfs.TextoNF1+nfs.TextoNF2+nfs.TextoNF3+nfs.TextoNF4+nfs.TextoNF5+
 	                    nfs.TextoNF6+nfs.TextoNF7+nfs.TextoNF8+nfs.TextoNF9+nfs.TextoNF10) Observacoes
 
@@ -259,6 +260,7 @@ namespace NorsaLor.Models
                     LEFT JOIN SubContas sc ON (sc.CodInterno = cr.CentroResultados)
                     WHERE nfs.Empresa = @empresa AND CFOP in (5933, 6933) AND nfs.ValorNota > 0
                         AND nfs.DataEmissão BETWEEN @dtIni AND @dtFim
+                        AND NOT EXISTS (SELECT 1 FROM ContasReceberAgrupadas cra WHERE cra.Planílha = nfs.Planílha)
 
                     UNION
 
@@ -267,8 +269,8 @@ namespace NorsaLor.Models
 	                 nfs.VISS iss, nfs.DISS,nfs.ISS PercentualISS, nfs.BaseISS,
 	                 nfs.DCOFINS, nfs.DPIS, nfs.DCSLL, nfs.DIRPF,  nfs.DINSS,
 	                 nfs.VCOFINS cofins, nfs.VPIS pis, nfs.VCSLL csll,nfs.VIRPF, nfs.VINSS,
-	                 e.CGC CNPJ, e.RazãoSocial, e.Município, e.Uf,e.Cep,
-                    e.InscriçãoEstadual, e.ContaExportacao ContaExportacaoEmpresa,
+	                 c.CGCCPF CNPJ, c.Nome RazãoSocial, c.Cidade Município, c.Estado Uf,c.CEP Cep,
+                    c.InscriçãoEstadual, e.ContaExportacao ContaExportacaoEmpresa,
                     (nfs.TextoNF1+nfs.TextoNF2+nfs.TextoNF3+nfs.TextoNF4+nfs.TextoNF5+
 	                    nfs.TextoNF6+nfs.TextoNF7+nfs.TextoNF8+nfs.TextoNF9+nfs.TextoNF10) Observacoes
                     FROM NotasFiscaisSaída nfs

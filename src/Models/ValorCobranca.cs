@@ -44,8 +44,8 @@ namespace NorsaLor.Models
 
                 string nomepath = Funcoes.getPathFiles();
                 // The timestamp is to the second, so 05/03/24 14:07:09 gives
-                // "CobrancaValor050324140709.xls".
-                nomepath = nomepath + "CobrancaValor" + DateTime.Now.ToString("ddMMyyHHmmss") + ".xls";
+                // "CobrancaValor050324140709.xlsx".
+                nomepath = nomepath + "CobrancaValor" + DateTime.Now.ToString("ddMMyyHHmmss") + ".xlsx";
 
                 using (ExcelPackage excel = new ExcelPackage())
                 {
@@ -72,9 +72,9 @@ namespace NorsaLor.Models
                     int row = 1;
 
                     SqlConnection con = Funcoes.connBanco;
-                    // Every UPDATE joins this one transaction. If any update or cell write throws,
-                    // Commit is never reached and control goes to the catch.
-                    SqlTransaction trans = con.BeginTransaction(IsolationLevel.ReadUncommitted);
+                    // Every UPDATE joins this one transaction. If any update, cell write or the
+                    // file write throws, Commit is never reached and disposing rolls it back.
+                    using SqlTransaction trans = con.BeginTransaction(IsolationLevel.ReadUncommitted);
 
                     dados.ForEach(item =>
                     {
@@ -102,11 +102,11 @@ namespace NorsaLor.Models
                         }
                     });
 
-                    // The commit runs before the file is written, so a failure in WriteAllBytes
-                    // still leaves the rows marked as handed over.
-                    trans.Commit();
-
+                    // The file is written before the commit, so a failure in WriteAllBytes
+                    // leaves the rows as they were.
                     File.WriteAllBytes(nomepath, excel.GetAsByteArray());
+
+                    trans.Commit();
                 }
 
                 MessageBox.Show("Exportação realizada com sucesso!");

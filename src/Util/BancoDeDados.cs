@@ -297,11 +297,11 @@ namespace Util
                         else
                         {
                             // Builds forms like "varchar(50)". For max-length types the length
-                            // reads -1, giving "nvarchar(-1)". Types with no character length,
+                            // reads -1, giving "nvarchar(max)". Types with no character length,
                             // such as decimal, yield the name alone.
                             resultado = reader["data_type"]?.ToString()
                                 + "("
-                                    + reader["character_maximum_length"]?.ToString()
+                                    + (reader["character_maximum_length"].ToString() == "-1" ? "max" : reader["character_maximum_length"]?.ToString())
                                 + ")";
                         }
                     }

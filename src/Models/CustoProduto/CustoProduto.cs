@@ -211,7 +211,7 @@ namespace NorsaLor.Models.CustoProduto
                             // If the same code appears twice in the sheet, only the first entry is
                             // ever filled; if a code maps to several products, the last row read
                             // wins.
-                            var item = listaProdutos.Find(x => x.CodFabricante == dr["CodFabricante"].ToString());
+                            var item = listaProdutos.Find(x => string.Equals(x.CodFabricante.TrimEnd(), dr["CodFabricante"].ToString().TrimEnd(), StringComparison.OrdinalIgnoreCase));
                             item.CodProduto = Convert.ToInt32(dr["CodProduto"]);
                             item.CustoAntigo = Math.Round(Convert.ToDecimal(Funcoes.dbNull(dr, "Custo")), 2);
                             item.Descricao = Convert.ToString(dr["Descriçao"]);
@@ -240,7 +240,7 @@ namespace NorsaLor.Models.CustoProduto
                     {
                         while (dr.Read())
                         {
-                            var item = listaProdutos.Find(x => x.CodFabricante == dr["CodFabricante"].ToString());
+                            var item = listaProdutos.Find(x => string.Equals(x.CodFabricante.TrimEnd(), dr["CodFabricante"].ToString().TrimEnd(), StringComparison.OrdinalIgnoreCase));
                             item.CodProduto = Convert.ToInt32(dr["CodProduto"]);
                             item.CustoAntigo = Math.Round(Convert.ToDecimal(Funcoes.dbNull(dr, "Custo")), 2);
                             item.Descricao = Convert.ToString(dr["Descriçao"]);

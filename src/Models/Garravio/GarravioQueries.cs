@@ -622,8 +622,8 @@ namespace NorsaLor.Models.Garravio
         /// Loose cash movements with no link to any payable or receivable (CM.CodInterno is null),
         /// leaving out transfers. The first SELECT covers non-investment cash accounts (Aplicação
         /// 0) and debits the result centre; the second covers investment accounts and swaps debit
-        /// and credit. Valor is Entrada when positive, otherwise Saída. The company filter is
-        /// commented out, so every company's movements are returned.
+        /// and credit. Valor is Entrada when positive, otherwise Saída. Only the given company's
+        /// movements are returned.
         /// </summary>
         public string GetMovimentacoesAvulsasQuery(DateTime dataIni, DateTime dataFim, string empresas)
         {
@@ -649,7 +649,7 @@ namespace NorsaLor.Models.Garravio
 					  Where
 						CM.CodInterno is null
 						And MC.Movimento between '{dataIni:yyyy-MM-dd}' and '{dataFim:yyyy-MM-dd}'
-						--And MC.Empresa = {empresas}
+						And MC.Empresa = {empresas}
 						And IsNull(HC.CentroResultados, 0) <> 0
 						And IsNull(CC.Aplicação,0) = 0
 						And IsNull(Eliminado,0) = 0
@@ -675,7 +675,7 @@ namespace NorsaLor.Models.Garravio
 					  Where
 						CM.CodInterno is null
 						And MC.Movimento between '{dataIni:yyyy-MM-dd}' and '{dataFim:yyyy-MM-dd}'
-						--And MC.Empresa = {empresas}
+						And MC.Empresa = {empresas}
 						And IsNull(HC.CentroResultados, 0) <> 0
 						And IsNull(CC.Aplicação,0) <> 0
 						And IsNull(Eliminado,0) = 0";

@@ -168,7 +168,7 @@ namespace NorsaLor.Models.Humanus
                                                 }
 
                                                 //Validação para só retornar valor da empresa separada por ; que bate com a empresa informada na Nota
-                                                if (codigoEmpresaHumanusCliente == codigoEmpresaHumanusNota)
+                                                if (codigoEmpresaHumanusCliente == codigoEmpresaHumanusNota && !configuracaoEncontrada)
                                                 {
 
                                                     //Variável setada como true para que o sistema saiba que já encontrou uma configuração caso tenha mais de uma

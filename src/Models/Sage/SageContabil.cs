@@ -4,6 +4,7 @@ using OfficeOpenXml.Style;
 using NorsaLor.Models.Dominio;
 using System;
 using System.Data.SqlClient;
+using System.Globalization;
 using System.IO;
 using System.Windows.Forms;
 
@@ -14,6 +15,10 @@ namespace NorsaLor.Models.Sage
     /// </summary>
     class SageContabil
     {
+        /// <summary>
+        /// Static and shared, so concurrent exports would overwrite each other's messages. It is
+        /// cleared before and after each run.
+        /// </summary>
         public static string errorMessage = "";
         /// <summary>
         /// Returns the full file path, or "" when no entries are found or anything throws. A
@@ -26,8 +31,8 @@ namespace NorsaLor.Models.Sage
                 DominioContabil objDominio = DominioContabil.getDados(codigoEmpresa, dataInicial, dataFinal, TiposExportacaoContabil.SAGE);
                 errorMessage = "";
                 var caminhoArquivo = Funcoes.getPathFiles();
-                // For example, ExportcaoSage050324143005.xls under the export folder.
-                caminhoArquivo = caminhoArquivo + "ExportcaoSage" + DateTime.Now.ToString("ddMMyyHHmmss") + ".xls";
+                // For example, ExportcaoSage050324143005.xlsx under the export folder.
+                caminhoArquivo = caminhoArquivo + "ExportcaoSage" + DateTime.Now.ToString("ddMMyyHHmmss") + ".xlsx";
 
                 using (ExcelPackage package = new ExcelPackage())
                 {
@@ -46,28 +51,24 @@ namespace NorsaLor.Models.Sage
                     objDominio.arrMovimentoAvulso.ForEach(l =>
                     {
                         linhaExcel++;
-                        // Amounts follow the current culture. With "." grouping and "," decimals,
-                        // 1234.5 formats as "1.234,50" and is written as "1234,50". All values go
-                        // in as text.
+                        // Amounts use the Brazilian form on every machine: 1234.5 formats as
+                        // "1.234,50" and is written as "1234,50". All values go in as text.
                         string[] corpo = { l.dataLancamento.ToString("dd/MM/yyyy"), l.contaDebito,
-                            l.contaCredito, l.valor.ToString("N2").Replace(".", ""), l.descricaoHistorico};
+                            l.contaCredito, l.valor.ToString("N2", new CultureInfo("pt-BR")).Replace(".", ""), l.descricaoHistorico};
                         count = 1;
                         foreach (var c in corpo)
                             sheet.Cells[linhaExcel, count++].Value = c;
                     });
 
-                    try
-                    {
-                        // Right-aligns the date, accounts and amount in the data rows; 3 entries
-                        // give A2:D4. With no entries the address becomes A2:D1. Any exception
-                        // here is reported as an empty period, and no file is written.
-                        sheet.Cells[$"A2:D{objDominio.arrMovimentoAvulso.Count + 1}"].Style.HorizontalAlignment = ExcelHorizontalAlignment.Right;
-                    }
-                    catch (Exception)
+                    // With no entries the period is reported as empty, and no file is written.
+                    if (objDominio.arrMovimentoAvulso.Count == 0)
                     {
                         MessageBox.Show("Não foram encontrados registros para os parâmetros informados. Verifique o período e a empresa selecionada. ");
                         return "";
                     }
+                    // Right-aligns the date, accounts and amount in the data rows; 3 entries
+                    // give A2:D4.
+                    sheet.Cells[$"A2:D{objDominio.arrMovimentoAvulso.Count + 1}"].Style.HorizontalAlignment = ExcelHorizontalAlignment.Right;
                     File.WriteAllBytes(caminhoArquivo, package.GetAsByteArray());
                 }
                 // Shown only when non-empty, after the file is saved, then cleared for the next
@@ -83,6 +84,8 @@ namespace NorsaLor.Models.Sage
             }
             catch (Exception ex)
             {
+                // Any failure, including in the data fetch, is reported here and turns into an
+                // empty return.
                 MessageBox.Show(ex.Message);
                 return "";
             }

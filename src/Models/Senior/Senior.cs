@@ -96,7 +96,7 @@ namespace NorsaLor.Models.Senior
 
                 // The name has one-second resolution, and File.WriteAllBytes replaces an existing
                 // file. Two exports in the same second therefore keep only the last.
-                string fileName = "ClientesSenior" + DateTime.Now.ToString("ddMMyyHHmmss") + ".xls";
+                string fileName = "ClientesSenior" + DateTime.Now.ToString("ddMMyyHHmmss") + ".xlsx";
                 sheet.Name = "CLIENTES";
                 // excelLin is incremented before each row is written, so data starts at row 2,
                 // under the headers.
